@@ -13,18 +13,18 @@ namespace RalsaNex.SocketFunctions
         /// Every path replies through the callback, so the caller always gets exactly one success
         /// or error answer.
         /// </summary>
-        internal static async Task create(SocketIOResponse response)
+        internal static async Task create(IEventContext response)
         {
             try
             {
                 await Helper.SavePrototypeFrom(response.GetValue<PrototypeSocketDTO>(0));
-                await response.CallbackAsync(SocketResponse.success(new JObject()));
+                await response.SendAckDataAsync(SocketResponse.success(new JObject()));
             }
             catch (Exception e)
             {
                 // Any failure, including a payload that won't deserialize, becomes an error reply
                 // carrying only the exception message.
-                await response.CallbackAsync(SocketResponse.error(e.Message));
+                await response.SendAckDataAsync(SocketResponse.error(e.Message));
             }
         }
 

@@ -14,7 +14,7 @@ using Newtonsoft.Json.Linq;
 using SocketIOClient;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
+using Microsoft.EntityFrameworkCore;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -100,7 +100,7 @@ namespace RalsaNex.SocketFunctions
                     if (quoteSaved != null)
                     {
                         List<JALVOVIKIO_GetQuoteRowResult> quoteRowResults = await JalvovikIOFunctions.JALVOVIKIO_GetQuoteRowsAsync(dbContext, quoteSaved.Id);
-                        await DynaConnect.JalvovikIO.Requests.QuoteRows.Helper.CreateMany(0);
+                        await DynaConnect.JalvovikIO.Requests.QuoteRows.Helper.CreateMany(quoteSaved.Id);
                         await response.SendAckDataAsync(SocketResponse.success(quoteRowResults));
                         return;
                     }
