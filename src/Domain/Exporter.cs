@@ -62,8 +62,8 @@ namespace ERP.Domain.Components.Exporter
             IProgress<int> progress = null, bool openFile = false, bool overwrite = false) where T : class
         {
             var type = template?.Entity?.TypeIdComboBoxItem.Name;
-            var bodyPath = Path.Combine(DynaAssetsManager.GetClientPdfTemplatesPath(), type ?? "", "Model", "Body.xml");
-            if (type == null || !File.Exists(bodyPath))
+            var bodyPath = type == null ? null : Path.Combine(DynaAssetsManager.GetClientPdfTemplatesPath(), type, "Model", "Body.xml");
+            if (!File.Exists(bodyPath))
             {
                 return string.Empty;
             }
