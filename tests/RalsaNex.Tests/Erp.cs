@@ -89,13 +89,13 @@ internal static class Erp
 
     public static Customer Customer(string code) => Add(new Customer { Code = code, Name1 = $"Cliente {code}" });
 
-    public static Bom Bom(string code, decimal? length = 300, int? fefcoBoxId = 1) => Add(new Bom
+    public static Bom Bom(string code, int? fefcoBoxId = 1) => Add(new Bom
     {
         Code = code,
         Product = new Product { Code = $"P{code}", Description1 = $"Scatola {code}" },
         ProductionQuality = new ProductionQuality { Code = "BC", PricePerSquareMeter = 0.6m },
         FefcoBoxId = fefcoBoxId,
-        BomDetail = new BomDetail { BoxInternalLength = length, BoxInternalWidth = 200, BoxInternalHeight = 150 }
+        BomDetail = new BomDetail { BoxInternalLength = 300, BoxInternalWidth = 200, BoxInternalHeight = 150 }
     });
 
     public static async Task<JsonNode> Send(string eventName, params object[] arguments)
