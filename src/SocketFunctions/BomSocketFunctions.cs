@@ -61,8 +61,6 @@ namespace RalsaNex.SocketFunctions
                     var pdfPathExterna = await BomExportFunctions.ExportInternal(modelBom);
 
 
-                    // When the export yields no path, no acknowledgement is sent at all and the
-                    // caller gets no reply.
                     if (!pdfPathExterna.IsNullOrEmpty())
                     {
                         List<string> files = new List<string>();
@@ -72,6 +70,10 @@ namespace RalsaNex.SocketFunctions
                         files.Add(Convert.ToBase64String(File.ReadAllBytes(pdfPathExterna)));
                         await response.SendAckDataAsync(SocketResponse.success(new { main = files }));
 
+                    }
+                    else
+                    {
+                        await response.SendAckDataAsync(SocketResponse.error("Something went wrong"));
                     }
 
                     return;
@@ -143,6 +145,10 @@ namespace RalsaNex.SocketFunctions
                         files.Add(Convert.ToBase64String(File.ReadAllBytes(pdfPathExterna)));
                         await response.SendAckDataAsync(SocketResponse.success(new { main = files, code = bomCode }));
 
+                    }
+                    else
+                    {
+                        await response.SendAckDataAsync(SocketResponse.error("Something went wrong"));
                     }
 
                     return;

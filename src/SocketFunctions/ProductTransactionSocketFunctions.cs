@@ -21,63 +21,25 @@ namespace RalsaNex.SocketFunctions
     {
         internal static async Task GetTripDocument(IEventContext response)
         {
-            var s = response.GetValue<SocketRequest>();
-
-            using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
+            try
             {
-                dbContext.Configuration.LazyLoadingEnabled = true;
-                var documentNumber = s.main.ToString();
+                var s = response.GetValue<SocketRequest>();
 
-                var trip = dbContext.Trips.Where(x => x.IsDeleted == false && x.DocumentNumber == documentNumber).FirstOrDefault();
-                if (trip is null)
+                using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
                 {
-                    await response.SendAckDataAsync(SocketResponse.error("Not Found"));
-                    return;
-                }
+                    dbContext.Configuration.LazyLoadingEnabled = true;
+                    var documentNumber = s.main.ToString();
 
-                var productConvertedStrings = new List<string>();
-                var results = new List<string>();
-                results.Add(await DynaOutboundProductTransactionEditViewModel.ExportTripDocumentJalvovikIO(dbContext, trip.Id));
-
-                productConvertedStrings = new List<string>();
-                foreach (var result in results)
-                {
-                    if (!result.IsNullOrEmpty())
+                    var trip = dbContext.Trips.Where(x => x.IsDeleted == false && x.DocumentNumber == documentNumber).FirstOrDefault();
+                    if (trip is null)
                     {
-                        productConvertedStrings.Add(Convert.ToBase64String(File.ReadAllBytes(result)));
+                        await response.SendAckDataAsync(SocketResponse.error("Not Found"));
+                        return;
                     }
-                }
-
-                if (productConvertedStrings.Any())
-                {
-                    await response.SendAckDataAsync(SocketResponse.success(new { content = productConvertedStrings, documentNumber = documentNumber }));
-                }
-                else
-                {
-                    await response.SendAckDataAsync(SocketResponse.error("Something went wrong"));
-                }
-            }
-        }
-
-        internal static async Task GetInvoice(IEventContext response)
-        {
-            var s = response.GetValue<SocketRequest>();
-            var documentNumber = s.main.ToString();
-            var company = s.company.ToString();
-            var username = s.username.ToString();
-
-            using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
-            {
-                dbContext.Configuration.LazyLoadingEnabled = true;
-                var productTransaction = dbContext.ProductTransactions.Where(x => x.IsDeleted == false && x.InvoiceNumber == documentNumber).FirstOrDefault();
-                if (productTransaction != null)
-                {
-
-                    var itemModel = new DynaOutboundProductTransactionModel(productTransaction);
 
                     var productConvertedStrings = new List<string>();
                     var results = new List<string>();
-                    results.Add(await DynaOutboundProductTransactionEditViewModel.ExportInvoiceJalvovikIO(itemModel, dbContext));
+                    results.Add(await DynaOutboundProductTransactionEditViewModel.ExportTripDocumentJalvovikIO(dbContext, trip.Id));
 
                     productConvertedStrings = new List<string>();
                     foreach (var result in results)
@@ -92,38 +54,101 @@ namespace RalsaNex.SocketFunctions
                     {
                         await response.SendAckDataAsync(SocketResponse.success(new { content = productConvertedStrings, documentNumber = documentNumber }));
                     }
+                    else
+                    {
+                        await response.SendAckDataAsync(SocketResponse.error("Something went wrong"));
+                    }
                 }
-                else
+            }
+            catch (Exception ex)
+            {
+                await response.SendAckDataAsync(SocketResponse.error(ex.Message));
+            }
+        }
+
+        internal static async Task GetInvoice(IEventContext response)
+        {
+            try
+            {
+                var s = response.GetValue<SocketRequest>();
+                var documentNumber = s.main.ToString();
+                var company = s.company.ToString();
+                var username = s.username.ToString();
+
+                using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
                 {
-                    await response.SendAckDataAsync(SocketResponse.error("Something went wrong"));
+                    dbContext.Configuration.LazyLoadingEnabled = true;
+                    var productTransaction = dbContext.ProductTransactions.Where(x => x.IsDeleted == false && x.InvoiceNumber == documentNumber).FirstOrDefault();
+                    if (productTransaction != null)
+                    {
+
+                        var itemModel = new DynaOutboundProductTransactionModel(productTransaction);
+
+                        var productConvertedStrings = new List<string>();
+                        var results = new List<string>();
+                        results.Add(await DynaOutboundProductTransactionEditViewModel.ExportInvoiceJalvovikIO(itemModel, dbContext));
+
+                        productConvertedStrings = new List<string>();
+                        foreach (var result in results)
+                        {
+                            if (!result.IsNullOrEmpty())
+                            {
+                                productConvertedStrings.Add(Convert.ToBase64String(File.ReadAllBytes(result)));
+                            }
+                        }
+
+                        if (productConvertedStrings.Any())
+                        {
+                            await response.SendAckDataAsync(SocketResponse.success(new { content = productConvertedStrings, documentNumber = documentNumber }));
+                        }
+                        else
+                        {
+                            await response.SendAckDataAsync(SocketResponse.error("Something went wrong"));
+                        }
+                    }
+                    else
+                    {
+                        await response.SendAckDataAsync(SocketResponse.error("Something went wrong"));
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                await response.SendAckDataAsync(SocketResponse.error(ex.Message));
             }
         }
 
 
         internal static async Task SetCustomerIssueDateFromApp(IEventContext response)
         {
-            var s = response.GetValue<SocketRequest>();
-            var mappedCustomerIssueDate = JsonSerializer.Deserialize<SocketRequestCustomerIssueDate>(s.main.ToString());
-
-            var customerIssueDate = DateTime.Parse(mappedCustomerIssueDate.customerIssueDate);
-
-            using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
+            try
             {
-                var productTransaction = await dbContext.ProductTransactions.Where(x => x.Id == mappedCustomerIssueDate.productTransactionId && x.IsDeleted == false).FirstOrDefaultAsync();
+                var s = response.GetValue<SocketRequest>();
+                var mappedCustomerIssueDate = JsonSerializer.Deserialize<SocketRequestCustomerIssueDate>(s.main.ToString());
 
-                if (productTransaction != null)
+                var customerIssueDate = DateTime.Parse(mappedCustomerIssueDate.customerIssueDate);
+
+                using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
                 {
-                    productTransaction.CustomerIssueDate = customerIssueDate;
-                    await dbContext.SaveChangesAsync();
+                    var productTransaction = await dbContext.ProductTransactions.Where(x => x.Id == mappedCustomerIssueDate.productTransactionId && x.IsDeleted == false).FirstOrDefaultAsync();
+
+                    if (productTransaction != null)
+                    {
+                        productTransaction.CustomerIssueDate = customerIssueDate;
+                        await dbContext.SaveChangesAsync();
+                    }
+
+                    await response.SendAckDataAsync(SocketResponse.success(new
+                    {
+                        update_succeded = productTransaction != null,
+                        where_id = $"{mappedCustomerIssueDate.productTransactionId}-issueDate"
+
+                    }));
                 }
-
-                await response.SendAckDataAsync(SocketResponse.success(new
-                {
-                    update_succeded = productTransaction != null,
-                    where_id = $"{mappedCustomerIssueDate.productTransactionId}-issueDate"
-
-                }));
+            }
+            catch (Exception ex)
+            {
+                await response.SendAckDataAsync(SocketResponse.error(ex.Message));
             }
         }
 
@@ -161,6 +186,10 @@ namespace RalsaNex.SocketFunctions
                         if (productConvertedStrings.Any())
                         {
                             await response.SendAckDataAsync(SocketResponse.success(new { content = productConvertedStrings, documentNumber = productTransactionId }));
+                        }
+                        else
+                        {
+                            await response.SendAckDataAsync(SocketResponse.error("Something went wrong"));
                         }
 
                     }

@@ -86,7 +86,7 @@ namespace RalsaNex.SocketFunctions
                         quoteRow.DestinationId = quoteRowSchema.destinationId;
                         quoteRow.Price = quoteRowSchema.price;
                         quoteRow.IsClosed = quoteRowSchema.isClosed;
-                        quoteRow.RowNumber = rowNumber;
+                        quoteRow.RowNumber = quoteRowSchema.quoteRowId != null ? quoteRow.RowNumber : rowNumber++;
                         quoteRow.Price = quoteRowSchema.price;
                         quoteRow.IsDeleted = quoteRowSchema.isDeleted ?? false;
                         if (quoteRowSchema.isDeleted == true)
@@ -94,7 +94,6 @@ namespace RalsaNex.SocketFunctions
                             await DynaConnect.JalvovikIO.Requests.QuoteRows.Helper.Delete(quoteRowSchema.quoteRowId ?? -1);
                         }
                         model.Entity.QuoteRows.Add(quoteRow);
-                        rowNumber++;
                     }
                     Quote quoteSaved = model.Save(dbContext);
                     if (quoteSaved != null)

@@ -71,6 +71,10 @@ namespace RalsaNex.SocketFunctions
                     await response.SendAckDataAsync(new[] { new { objectModels, TrayAssemblyHelper.CompanyCode, userId, purchaseRequestId } });
 
                 }
+                else
+                {
+                    await response.SendAckDataAsync(SocketResponse.error("Purchase request not found"));
+                }
             }
         }
         internal static async Task validatePurchaseRequest(IEventContext response)
@@ -93,6 +97,10 @@ namespace RalsaNex.SocketFunctions
                     await response.SendAckDataAsync(new[] { new { TrayAssemblyHelper.CompanyCode, userId, purchaseRequestId, status = "answer" } });
 
 
+                }
+                else
+                {
+                    await response.SendAckDataAsync(SocketResponse.error("Purchase request not found"));
                 }
             }
             
@@ -118,6 +126,10 @@ namespace RalsaNex.SocketFunctions
 
 
                 }
+                else
+                {
+                    await response.SendAckDataAsync(SocketResponse.error("Purchase request not found"));
+                }
             }
             
         }
@@ -138,9 +150,13 @@ namespace RalsaNex.SocketFunctions
                     var ruleForUserId = viewModel.PurchaseValidationRules.Where(x => x.ParsedPurchaseValidationRule.UserId == userId).FirstOrDefault();
                     if (ruleForUserId != null && ruleForUserId.CanNotify(ruleForUserId.ParsedPurchaseValidationRule.Level))
                         await ruleForUserId.Notify(purchaseRequestId);
-                    response.SendAckDataAsync(new[] { SocketResponse.success(new { TrayAssemblyHelper.CompanyCode, userId, purchaseRequestId, status = "answer" }) });
+                    await response.SendAckDataAsync(new[] { SocketResponse.success(new { TrayAssemblyHelper.CompanyCode, userId, purchaseRequestId, status = "answer" }) });
 
 
+                }
+                else
+                {
+                    await response.SendAckDataAsync(SocketResponse.error("Purchase request not found"));
                 }
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using ERP.Database;
 using ERP.Domain;
@@ -35,21 +36,25 @@ public class PdfTests
         Assert.Contains("Scheda tecnica EB1", Erp.PdfText(reply["data"]["main"][0]));
     }
 
-    [Fact]
-    public async Task GetActiveBomPdfs_tells_whether_the_external_template_exists()
+    private static async Task<JsonNode> SendWithoutTemplate(string type, string eventName, object request)
     {
-        var body = Path.Combine(DynaAssetsManager.GetClientPdfTemplatesPath(), "ExternalBom", "Model", "Body.xml");
-
-        Assert.True((bool)(await Erp.Send("Bom:GetActiveBomPdfs", new { }))["data"]["internCheck"]);
+        var body = Path.Combine(DynaAssetsManager.GetClientPdfTemplatesPath(), type, "Model", "Body.xml");
         File.Move(body, body + ".off");
         try
         {
-            Assert.False((bool)(await Erp.Send("Bom:GetActiveBomPdfs", new { }))["data"]["internCheck"]);
+            return await Erp.Send(eventName, request);
         }
         finally
         {
             File.Move(body + ".off", body);
         }
+    }
+
+    [Fact]
+    public async Task GetActiveBomPdfs_tells_whether_the_external_template_exists()
+    {
+        Assert.True((bool)(await Erp.Send("Bom:GetActiveBomPdfs", new { }))["data"]["internCheck"]);
+        Assert.False((bool)(await SendWithoutTemplate("ExternalBom", "Bom:GetActiveBomPdfs", new { }))["data"]["internCheck"]);
     }
 
     [Fact]
@@ -107,6 +112,8 @@ public class PdfTests
         Assert.Contains("Fattura F1", Erp.PdfText(reply["data"]["content"][0]));
         reply = await Erp.Send("ProductTransaction:GetInvoice", new { main = "NONE", company = "C01", username = "u" });
         Assert.Equal("Something went wrong", (string)reply["message"]);
+        reply = await SendWithoutTemplate("Invoice", "ProductTransaction:GetInvoice", new { main = "F1", company = "C01", username = "u" });
+        Assert.Equal("Something went wrong", (string)reply["message"]);
     }
 
     [Fact]
@@ -121,6 +128,7 @@ public class PdfTests
         Assert.Contains("DDT DDT-D1", pdf);
         Assert.Contains("Cliente DC1", pdf);
         Assert.Equal("Something went wrong", (string)(await Erp.Send("ProductTransaction:GetDDT", new { main = "999" }))["message"]);
+        Assert.Equal("Something went wrong", (string)(await SendWithoutTemplate("DDT", "ProductTransaction:GetDDT", new { main = ddt.Id.ToString() }))["message"]);
     }
 
     [Fact]
