@@ -35,7 +35,7 @@ internal static class Program
         ["Quote:changeStatusNew"] = QuoteFunctions.changeStatusNew,
         ["Quote:getPdf"] = QuoteFunctions.getPdf,
         ["RDA:getPurchaseRequestsList"] = RDASocketFunctions.getPurchaseRequestsList,
-        ["RDA:getPurchaseReuquestsValidationRulesList"] = RDASocketFunctions.getPurchaseReuquestsValidationRulesList,
+        ["RDA:getPurchaseReuquestsValidationRulesList"] = RDASocketFunctions.getPurchaseRequestsValidationRulesList,
         ["RDA:validatePurchaseRequest"] = RDASocketFunctions.validatePurchaseRequest,
         ["RDA:rejectPurchaseRequest"] = RDASocketFunctions.rejectPurchaseRequest,
         ["RDA:notifyPurchaseRequest"] = RDASocketFunctions.notifyPurchaseRequest,

@@ -19,7 +19,7 @@ namespace RalsaNex.SocketFunctions
     {
         internal static async Task Calculate(IEventContext response, string eventName)
         {
-            var socketRequest = response.GetValue<SocketResquestFastEstimate>(0);
+            var socketRequest = response.GetValue<SocketRequestFastEstimate>(0);
 
             // The view model work is synchronous, so it runs on the thread pool to keep the socket
             // thread free.

@@ -48,7 +48,7 @@ namespace RalsaNex.SocketFunctions
             }
         }
 
-        internal static async Task getPurchaseReuquestsValidationRulesList(IEventContext response)
+        internal static async Task getPurchaseRequestsValidationRulesList(IEventContext response)
         {
             var purchaseRequestId = response.GetValue<int>(0);
             var userId = response.GetValue<int>(1);

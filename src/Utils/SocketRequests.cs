@@ -31,7 +31,7 @@ public class SocketRequestDeleteEstimate
     public int estimateId { get; set; }
 }
 
-public class SocketResquestFastEstimate
+public class SocketRequestFastEstimate
 {
     public FastEstimateRequest main { get; set; }
     public string username { get; set; }
