@@ -34,7 +34,7 @@ namespace RalsaNex.SocketFunctions
         /// Replies with the internal BOM PDF as one base64 string, looked up by the BOM code sent
         /// in the request's main field.
         /// </summary>
-        internal static async Task GetInternalBom(IEventContext response, string emittedResponse)
+        internal static async Task GetInternalBom(IEventContext response, string eventName)
         {
             SocketRequest socketRequest = response.GetValue<SocketRequest>(0);
 
@@ -58,16 +58,16 @@ namespace RalsaNex.SocketFunctions
                         return;
                     }
 
-                    var pdfPathExterna = await BomExportFunctions.ExportInternal(modelBom);
+                    var pdfPathInterna = await BomExportFunctions.ExportInternal(modelBom);
 
 
-                    if (!pdfPathExterna.IsNullOrEmpty())
+                    if (!pdfPathInterna.IsNullOrEmpty())
                     {
                         List<string> files = new List<string>();
                         // The whole file is read into memory and sent base64-encoded, which is
                         // about four thirds of its size, e.g. a 300 KB PDF becomes roughly 400 KB
                         // of text.
-                        files.Add(Convert.ToBase64String(File.ReadAllBytes(pdfPathExterna)));
+                        files.Add(Convert.ToBase64String(File.ReadAllBytes(pdfPathInterna)));
                         await response.SendAckDataAsync(SocketResponse.success(new { main = files }));
 
                     }
@@ -91,7 +91,7 @@ namespace RalsaNex.SocketFunctions
         /// Reports whether the client has an external BOM template installed, by checking for its
         /// Body.xml under the client PDF templates path.
         /// </summary>
-        internal static async Task GetActiveBomPdfs(IEventContext response, string emittedResponse)
+        internal static async Task GetActiveBomPdfs(IEventContext response, string eventName)
         {
 
             try
@@ -115,7 +115,7 @@ namespace RalsaNex.SocketFunctions
         /// Same flow as GetInternalBom but uses the external export, and echoes the BOM code back
         /// so the caller can match the reply to its request.
         /// </summary>
-        internal static async Task GetExternalBom(IEventContext response, string emittedResponse)
+        internal static async Task GetExternalBom(IEventContext response, string eventName)
         {
             SocketRequest socketRequest = response.GetValue<SocketRequest>(0);
 

@@ -26,7 +26,7 @@ namespace RalsaNex.SocketFunctions
         /// Expects "documentNumber.row" in main, with a row number one higher than the stored
         /// zero-based RowNumber; e.g. "1234.3" looks for row 2 of order 1234.
         /// </summary>
-        internal static async Task GetOrderStatus(IEventContext response, string emittedResponse)
+        internal static async Task GetOrderStatus(IEventContext response, string eventName)
         {
             SocketPdfBase64 socketRequest =
                 response.GetValue<SocketPdfBase64>(0);
