@@ -40,8 +40,8 @@ namespace RalsaNex.SocketFunctions
 
                     entity.Entity.CustomerTypeId = prospectTypeId;
                     entity.Entity.Name1 = socketRequest.name1;
-                    entity.Entity.Name2 = socketRequest.name2 ?? null;
-                    entity.Entity.Name3 = socketRequest.name3 ?? null;
+                    entity.Entity.Name2 = socketRequest.name2;
+                    entity.Entity.Name3 = socketRequest.name3;
                     entity.Entity.FiscalCode = socketRequest.fiscalCode;
                     entity.Entity.VatNumber = socketRequest.vatNumber;
                     entity.Entity.PhoneNumber = socketRequest.phoneNumber;
@@ -52,8 +52,8 @@ namespace RalsaNex.SocketFunctions
                     entity.Entity.Cap = socketRequest.cap ?? "0";
                     entity.Entity.Address = socketRequest.address;
                     entity.Entity.CityId = socketRequest.cityId ?? 0;
-                    entity.Entity.Discount1 = socketRequest.discount1 ?? (decimal?)0;
-                    entity.Entity.Discount2 = socketRequest.discount2 ?? (decimal?)0;
+                    entity.Entity.Discount1 = socketRequest.discount1 ?? 0;
+                    entity.Entity.Discount2 = socketRequest.discount2 ?? 0;
                     entity.Entity.CreditLimit = socketRequest.creditLimit;
                     entity.Entity.BankCreditLimit = socketRequest.bankCreditLimit;
                     entity.Entity.ConaiCeiling = socketRequest.conaiCeiling;

@@ -41,7 +41,6 @@ namespace RalsaNex.SocketFunctions
                     var results = new List<string>();
                     results.Add(await DynaOutboundProductTransactionEditViewModel.ExportTripDocumentJalvovikIO(dbContext, trip.Id));
 
-                    productConvertedStrings = new List<string>();
                     foreach (var result in results)
                     {
                         if (!result.IsNullOrEmpty())
@@ -88,7 +87,6 @@ namespace RalsaNex.SocketFunctions
                         var results = new List<string>();
                         results.Add(await DynaOutboundProductTransactionEditViewModel.ExportInvoiceJalvovikIO(itemModel, dbContext));
 
-                        productConvertedStrings = new List<string>();
                         foreach (var result in results)
                         {
                             if (!result.IsNullOrEmpty())
@@ -174,7 +172,6 @@ namespace RalsaNex.SocketFunctions
                         var results = new List<string>();
                         results.Add(await DynaOutboundProductTransactionEditViewModel.ExportForJalvovikIO(itemModel, dbContext));
 
-                        productConvertedStrings = new List<string>();
                         foreach (var result in results)
                         {
                             if (!result.IsNullOrEmpty())

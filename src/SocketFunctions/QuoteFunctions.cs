@@ -75,7 +75,7 @@ namespace RalsaNex.SocketFunctions
                             quoteRow = new QuoteRow();
                         }
                         Product product = dbContext.Boms.Where(x => x.Code == quoteRowSchema.productCode && !x.IsDeleted).Select(x => x.Product).First();
-                        quoteRow.EstimateId = quoteRowSchema.estimateId == null ? null : quoteRowSchema.estimateId;
+                        quoteRow.EstimateId = quoteRowSchema.estimateId;
                         quoteRow.ProductId = product.Id;
                         quoteRow.Description1 = product.Description1;
                         quoteRow.Description2 = product.Description2;
@@ -87,7 +87,6 @@ namespace RalsaNex.SocketFunctions
                         quoteRow.Price = quoteRowSchema.price;
                         quoteRow.IsClosed = quoteRowSchema.isClosed;
                         quoteRow.RowNumber = quoteRowSchema.quoteRowId != null ? quoteRow.RowNumber : rowNumber++;
-                        quoteRow.Price = quoteRowSchema.price;
                         quoteRow.IsDeleted = quoteRowSchema.isDeleted ?? false;
                         if (quoteRowSchema.isDeleted == true)
                         {
