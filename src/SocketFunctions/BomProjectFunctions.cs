@@ -13,8 +13,8 @@ namespace RalsaNex.SocketFunctions
         {
             try
             {
-                var s = response.GetValue<BomProjectSocketDTO>();
-                await Helper.SaveBomProjectFrom(s);
+                var socketRequest = response.GetValue<BomProjectSocketDTO>();
+                await Helper.SaveBomProjectFrom(socketRequest);
                 await response.SendAckDataAsync(SocketResponse.success(new { }));
             }
             catch (Exception ex)

@@ -23,12 +23,12 @@ namespace RalsaNex.SocketFunctions
         {
             try
             {
-                var s = response.GetValue<SocketRequest>();
+                var socketRequest = response.GetValue<SocketRequest>();
 
                 using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
                 {
                     dbContext.Configuration.LazyLoadingEnabled = true;
-                    var documentNumber = s.main.ToString();
+                    var documentNumber = socketRequest.main.ToString();
 
                     var trip = dbContext.Trips.Where(x => x.IsDeleted == false && x.DocumentNumber == documentNumber).FirstOrDefault();
                     if (trip is null)
@@ -69,10 +69,10 @@ namespace RalsaNex.SocketFunctions
         {
             try
             {
-                var s = response.GetValue<SocketRequest>();
-                var documentNumber = s.main.ToString();
-                var company = s.company.ToString();
-                var username = s.username.ToString();
+                var socketRequest = response.GetValue<SocketRequest>();
+                var documentNumber = socketRequest.main.ToString();
+                var company = socketRequest.company.ToString();
+                var username = socketRequest.username.ToString();
 
                 using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
                 {
@@ -121,8 +121,8 @@ namespace RalsaNex.SocketFunctions
         {
             try
             {
-                var s = response.GetValue<SocketRequest>();
-                var mappedCustomerIssueDate = JsonSerializer.Deserialize<SocketRequestCustomerIssueDate>(s.main.ToString());
+                var socketRequest = response.GetValue<SocketRequest>();
+                var mappedCustomerIssueDate = JsonSerializer.Deserialize<SocketRequestCustomerIssueDate>(socketRequest.main.ToString());
 
                 var customerIssueDate = DateTime.Parse(mappedCustomerIssueDate.customerIssueDate);
 
@@ -154,13 +154,13 @@ namespace RalsaNex.SocketFunctions
         {
             try
             {
-                var s = response.GetValue<SocketRequest>();
+                var socketRequest = response.GetValue<SocketRequest>();
 
                 using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
                 {
                     dbContext.Configuration.LazyLoadingEnabled = true;
                     int productTransactionId;
-                    int.TryParse(s.main.ToString(), out productTransactionId);
+                    int.TryParse(socketRequest.main.ToString(), out productTransactionId);
                     var productTransaction = dbContext.ProductTransactions.Where(x => x.IsDeleted == false && x.Id == productTransactionId).FirstOrDefault();
 
                     if (productTransaction != null)

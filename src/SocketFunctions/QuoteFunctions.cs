@@ -117,9 +117,9 @@ namespace RalsaNex.SocketFunctions
         {
             try
             {
-                var s = response.GetValue<SocketSync<QuoteChangeStatusSchema>>();
-                int quoteId = s.main.quoteId;
-                int quoteStatusId = s.main.statusId;
+                var socketRequest = response.GetValue<SocketSync<QuoteChangeStatusSchema>>();
+                int quoteId = socketRequest.main.quoteId;
+                int quoteStatusId = socketRequest.main.statusId;
                 using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
                 {
                     var quote = dbContext.Quotes.Where(x => x.Id == quoteId).First();
@@ -138,9 +138,9 @@ namespace RalsaNex.SocketFunctions
         {
             try
             {
-                var s = response.GetValue<SocketSync<QuoteChangeStatusSchema>>();
-                int quoteId = s.main.quoteId;
-                int quoteStatusId = s.main.statusId;
+                var socketRequest = response.GetValue<SocketSync<QuoteChangeStatusSchema>>();
+                int quoteId = socketRequest.main.quoteId;
+                int quoteStatusId = socketRequest.main.statusId;
                 using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
                 {
                     var quote = dbContext.Quotes.Where(x => x.Id == quoteId).First();
@@ -158,13 +158,13 @@ namespace RalsaNex.SocketFunctions
         {
             try
             {
-                SocketRequestQuotePdf s = response.GetValue<SocketRequestQuotePdf>();
+                SocketRequestQuotePdf socketRequest = response.GetValue<SocketRequestQuotePdf>();
 
                 using (ErpDatabaseContainer dbContext = new ErpDatabaseContainer(DatabaseContextManager.ConnectionStringsManager.SelectedConnectionString))
                 {
                     var quotePdfConvertedStrings = new List<string>();
 
-                    var result = await _exportPdfTemplate(s.quoteId, false);
+                    var result = await _exportPdfTemplate(socketRequest.quoteId, false);
 
                     if (!result.IsNullOrEmpty())
                     {
